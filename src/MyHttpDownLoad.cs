@@ -124,8 +124,14 @@ public class MyHttpDownLoad
 
                 }
             }
+            // 总大小为所有文件在选中cdn上的大小
+            for (int i = 1; i < fileNames.Count; i++)
+            {
+                allTotalLength += GetLength(_urls[currentIndex] + fileNames[i]);
+            }
             for (int i = 0; i < fileNames.Count; i++)
             {
+                _fileUrl = _urls[currentIndex] + fileNames[i];
                 string filename = Path.GetFileNameWithoutExtension(fileNames[i]);
                 string ext = Path.GetExtension(fileNames[i]);
                 string tempDownloadFilePath = _filedirectory + "/" + filename + Temporarysuffix;
@@ -196,6 +202,7 @@ public class MyHttpDownLoad
                                     currentLength += readLength;
                                     allFileLength += readLength;
                                     process = (float)(allFileLength) / (float)allTotalLength;
+                                    progress = process;
                                     if (processCallback != null)
                                     {
                                         processCallback(process);
@@ -236,6 +243,7 @@ public class MyHttpDownLoad
                                     Debug.Log(string.Format("File.Move:{0} to {1} falied", tempDownloadFilePath, realFilePath));
                                 // 修改进度为已完成
                                 process = (float)(1.0f);
+                                progress = process;
                                 if (processCallback != null)
                                 {
                                     processCallback(process);
@@ -319,6 +327,7 @@ public class MyHttpDownLoad
                     }
                 }
                 Debug.LogError("zipFileName:" + zipFileName);
+                ParseBundleDataCfg();
                 ZipHelper_UnZip.UnZip(zipFileName, persistancePath, zipfiles, string.Empty, true, callback);
             }
         });
