@@ -1,6 +1,5 @@
 // Plays the calling game's part: dotnet run --project example -- FOLDER URL[,URL...] FILE...
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 string folder = args[0];

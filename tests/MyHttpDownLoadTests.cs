@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
-using System.Text;
 using Xunit;
 
 // One class, so that the tests that set Application.persistentDataPath run one at a time.
@@ -15,7 +14,7 @@ public class MyHttpDownLoadTests : IDisposable
     readonly string served;
     readonly string folder;
     readonly HttpListener server = new HttpListener();
-    readonly string url = "http://127.0.0.1:" + FreePort() + "/";
+    readonly string url = FreeUrl();
     readonly List<string> ranges = new List<string>();
     readonly MyHttpDownLoad down = new MyHttpDownLoad();
 
@@ -36,13 +35,14 @@ public class MyHttpDownLoadTests : IDisposable
         Directory.Delete(root, true);
     }
 
-    static int FreePort()
+    // An address at a port that nothing listens on once the probe stops.
+    static string FreeUrl()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
-        return port;
+        return "http://127.0.0.1:" + port + "/";
     }
 
     // Answers HEAD with the length, GET with the file, and "bytes=N-" with 206 and the rest.
@@ -98,7 +98,7 @@ public class MyHttpDownLoadTests : IDisposable
         var progresses = new List<float>();
         HashSet<string> bundles = null;
 
-        down.Download(new List<string> { "http://127.0.0.1:" + FreePort() + "/", url }, folder,
+        down.Download(new List<string> { FreeUrl(), url }, folder,
             new List<string> { "zipBundleData.txt", "patch&1.2.zip" }, b => bundles = b, progresses.Add);
         down.thread.Join();
 
@@ -130,7 +130,7 @@ public class MyHttpDownLoadTests : IDisposable
     {
         bool called = false;
 
-        down.Download(new List<string> { "http://127.0.0.1:" + FreePort() + "/", "http://127.0.0.1:" + FreePort() + "/" },
+        down.Download(new List<string> { FreeUrl(), FreeUrl() },
             folder, new List<string> { "patch&1.2.zip" }, b => called = true);
         down.thread.Join();
 
