@@ -157,8 +157,8 @@ public class MyHttpDownLoad
                     long netFileLength = GetLength(_fileUrl);
                     Debug.LogError(currentLength + " -- " + netFileLength);
 
-                    //本地存储文件小于网路文件时
-                    while (currentLength < netFileLength)
+                    //本地存储文件小于网路文件时下载，临时文件已完整时只关闭并改名
+                    while (currentLength < netFileLength || fileOfLocal != null)
                     {
                         if (Application.internetReachability == NetworkReachability.NotReachable)
                         {
@@ -230,7 +230,7 @@ public class MyHttpDownLoad
                             fileOfLocal.Dispose();
                             fileOfLocal = null;
                             tryNumDic.Remove(_fileUrl);
-                            if (currentLength >= netFileLength)
+                            if (currentLength >= netFileLength && netFileLength > 0)
                             {
                                 Debug.Log("download finish" + _fileUrl);
                                 //下载完成后把临时文件改为实际的文件名
@@ -264,16 +264,19 @@ public class MyHttpDownLoad
                                 response.Close();
                                 response = null;
                             }
-                            currentLength = fileOfLocal.Length;  //设置理论续传点为文件临时保存时的大小
-                            fileOfLocal.Close();
-                            fileOfLocal.Dispose();
-                            fileOfLocal = null;
+                            if (fileOfLocal != null)
+                            {
+                                currentLength = fileOfLocal.Length;  //设置理论续传点为文件临时保存时的大小
+                                fileOfLocal.Close();
+                                fileOfLocal.Dispose();
+                                fileOfLocal = null;
+                            }
                             if (tryNumDic.ContainsKey(_fileUrl))
                             {
                                 if (tryNumDic[_fileUrl] > 30)
                                 {
                                     tryNumDic.Remove(_fileUrl);
-                                    throw new Exception();
+                                    return;
                                 }
                                 else
                                 {
@@ -543,9 +546,11 @@ public class MyHttpDownLoad
         {
             FileStream fileOfLocal = new FileStream(temporaryName, FileMode.OpenOrCreate, FileAccess.Read);
             long currentLength = fileOfLocal.Length;
+            fileOfLocal.Close();
             long netFileLength = GetLength(_fileUrl);
             Debug.Log(currentLength.ToString() + " " + netFileLength.ToString());
-            progress = (float)currentLength / (float)netFileLength * 100;
+            if (netFileLength > 0)
+                progress = (float)currentLength / (float)netFileLength * 100;
             Debug.Log(progress);
         }
         return progress;

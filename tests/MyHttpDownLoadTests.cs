@@ -113,16 +113,19 @@ public class MyHttpDownLoadTests : IDisposable
     }
 
     [Fact]
-    public void DownloadResumesHalfDoneFile()
+    public void DownloadResumesHalfDoneFileAndRenamesCompleteOne()
     {
         byte[] zip = ServeZip();
         File.WriteAllBytes(folder + "/patch&1.2.tmp", zip.Take(zip.Length / 2).ToArray());
+        File.WriteAllText(served + "/zipBundleData.txt", "1&a&1\n");
+        File.WriteAllText(folder + "/zipBundleData.tmp", "1&a&1\n");
 
-        down.Download(new List<string> { url }, folder, new List<string> { "patch&1.2.zip" });
+        down.Download(new List<string> { url }, folder, new List<string> { "zipBundleData.txt", "patch&1.2.zip" });
         down.thread.Join();
 
         Assert.Equal(new[] { "bytes=" + zip.Length / 2 + "-" }, ranges);
         Assert.Equal(zip, File.ReadAllBytes(folder + "/patch&1.2.zip"));
+        Assert.Equal("1&a&1\n", File.ReadAllText(folder + "/zipBundleData.txt"));
     }
 
     [Fact]
@@ -147,6 +150,8 @@ public class MyHttpDownLoadTests : IDisposable
 
         Assert.Equal(100f, down.GetCurrentProgress(url, folder, "done"));
         Assert.Equal(50f, down.GetCurrentProgress(url, folder, "b"));
+        // The .tmp is closed again.
+        new FileStream(folder + "/b.tmp", FileMode.Open, FileAccess.Write, FileShare.None).Close();
     }
 
     [Fact]
