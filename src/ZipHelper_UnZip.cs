@@ -29,17 +29,6 @@ public class ZipHelper_UnZip
         if (!strDirectory.EndsWith("\\"))
             strDirectory = strDirectory + "\\";
         strDirectory = strDirectory.Replace("\\", "/");
-        var fileNameNoExten = Path.GetFileNameWithoutExtension(zipedFile);
-        string Version = string.Empty;
-        if (fileNameNoExten.IndexOf("&") != -1)
-        {
-            string[] TmpStr = fileNameNoExten.Split('&');
-            Version = TmpStr[1];
-        }
-        else
-        {
-            Version = fileNameNoExten;
-        }
 
         using (ZipInputStream s = new ZipInputStream(File.OpenRead(zipedFile)))
         {
@@ -52,8 +41,7 @@ public class ZipHelper_UnZip
             {
 
                 string directoryName = string.Empty;
-                string pathToZip = string.Empty;
-                pathToZip = theEntry.Name;
+                string pathToZip = theEntry.Name;
 
                 // A root-level entry such as "a.txt" gives "" + "\\", which becomes "/" and is
                 // cleared just below. "Data/Hero.png" ends up as "data/".
@@ -140,18 +128,6 @@ public class ZipHelper_UnZip
             strDirectory = strDirectory + "\\";
         strDirectory = strDirectory.Replace("\\", "/");
 
-        var fileNameNoExten = Path.GetFileNameWithoutExtension(zipedFile);
-        string Version = string.Empty;
-        if (fileNameNoExten.IndexOf("&") != -1)
-        {
-            string[] TmpStr = fileNameNoExten.Split('&');
-            Version = TmpStr[1];
-        }
-        else
-        {
-            Version = fileNameNoExten;
-        }
-
         using (ZipInputStream s = new ZipInputStream(File.OpenRead(zipedFile)))
         {
 
@@ -162,8 +138,7 @@ public class ZipHelper_UnZip
             {
 
                 string directoryName = string.Empty;
-                string pathToZip = string.Empty;
-                pathToZip = theEntry.Name;
+                string pathToZip = theEntry.Name;
 
                 if (pathToZip != string.Empty)
                     directoryName = Path.GetDirectoryName(pathToZip) + "\\";//取出文件夹名
@@ -261,8 +236,7 @@ public class ZipHelper_UnZip
             {
 
                 string directoryName = string.Empty;
-                string pathToZip = string.Empty;
-                pathToZip = theEntry.Name;
+                string pathToZip = theEntry.Name;
 
                 if (pathToZip != string.Empty)
                     directoryName = Path.GetDirectoryName(pathToZip) + "\\";//取出文件夹名
