@@ -90,11 +90,9 @@ public class MyHttpDownLoad
             {
                 UnityEngine.Debug.Log("_filedirectory:" + _filedirectory);
             }
-            string target = string.Empty;
             int currentIndex = 0;
             int tryTime = 1;
 
-            target = _urls[currentIndex];
             string _fileUrl = _urls[currentIndex] + fileNames[0];
             allTotalLength = GetLength(_fileUrl);
             Debug.LogError("allTotalLength:" + allTotalLength);
@@ -242,7 +240,7 @@ public class MyHttpDownLoad
                                 else
                                     Debug.Log(string.Format("File.Move:{0} to {1} falied", tempDownloadFilePath, realFilePath));
                                 // 修改进度为已完成
-                                process = (float)(1.0f);
+                                process = 1f;
                                 progress = process;
                                 if (processCallback != null)
                                 {
@@ -566,8 +564,7 @@ public class MyHttpDownLoad
     private long GetLength(string _fileUrl)
     {
         long netLength = 0;
-        HttpWebRequest request = null;
-        request = (HttpWebRequest)WebRequest.Create(_fileUrl);
+        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(_fileUrl);
         Debug.LogError("_fileUrl:" + _fileUrl);
         try
         {
